@@ -298,6 +298,8 @@ namespace Welmelio.SimNet
             // These static subscriptions keep this instance reachable until Dispose removes them.
             SimnetMulticastEvents.SinglePacketSent += _simenetSinglePacketSent;
             SimnetMulticastEvents.SinglePacketReceived += _simenetSinglePacketReceived;
+            SimnetMulticastEvents.MultiplePacketSent += _simenetMultiplePacketSent;
+            SimnetMulticastEvents.MultiplePacketReceived += _simenetMultiplePacketReceived;
             SimnetMulticastEvents.FastPacketSent += _simenetFastPacketSent;
             SimnetMulticastEvents.FastPacketReceived += _simenetFastPacketReceived;
             SimnetMulticastEvents.AddressChanged += _simnetAddressChanged;

@@ -5,8 +5,6 @@ using System.Text;
 
 namespace Welmelio.SimNet
 {
-    public delegate bool EventFromNetCallback(ushort eventId);
-
     public static class SimNetDllImport
     {
         #region marshalled structs
@@ -450,6 +448,58 @@ namespace Welmelio.SimNet
             /// the value the native reset functions take for a factory reset.
             /// </summary>
             Global = SEL_MODE_LOAD_PARAMS, GlobalFromNet, Local, LocalFromNet, Factory = RESET_PARAMETERS_FACTORY
+        }
+
+        /// <summary>
+        /// The native data type of each selectable source; the ones without a DT_S_ constant count
+        /// on from NUM_OF_DATA_TYPES.
+        /// </summary>
+        public enum DeviceDataSource : byte
+        {
+            Compass = DT_S_COMPASS,
+            WaterSpeed = DT_S_SPEED_WATER,
+            Position = DT_S_POSITION,
+            WindSpeedAppAngle = DT_S_WIND_APP,
+            Depth = DT_S_DEPTH,
+            Temperature = DT_S_TEMPERATURE,
+            Environment = DT_S_ENVIRONMENT,
+            WindSpeedAndAngle = DT_S_WIND_CALC,
+            DistanceLog = DT_S_DIST_LOG,
+            CompassSyncedWind = NUM_OF_DATA_TYPES,
+            BspSte,
+            BspBowThr,
+            BspRudFedBck,
+            BspMotorMode,
+            BspMotorMon,
+            AisStatData,
+            BspSuppyCrt,
+            BspContPro
+        }
+
+        /// <summary>
+        /// The source selection modes that uwGetDevSelMode reports and the managed side acts on.
+        /// </summary>
+        public enum DevSelMode : ushort
+        {
+            MonitorModeEnd = SEL_MODE_NO_SOURCES,
+            ModeAutoEnd = SEL_MODE_DEV_SELECTED,
+            MonitorModeActiveProgressUpdate = SEL_MODE_AUTO_SELECT
+        }
+
+        /// <summary>
+        /// The resets that ResetParametersApp is called with by the source selection.
+        /// </summary>
+        public enum SourceManagerReset
+        {
+            ResetGlobalSelectionsOnly = DataSourceselectionReset.Global,
+            ResetAndReinitialiseLocalSelections = DataSourceselectionReset.Local
+        }
+
+        /// <summary>
+        /// The data type that ubGetActiveDataType reports.
+        /// </summary>
+        public enum DataType : byte
+        {
         }
 
 #pragma warning restore 169
