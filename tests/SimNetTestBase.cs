@@ -1,6 +1,5 @@
 using System;
 using System.Threading;
-using Welmelio.Nmea2000;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
