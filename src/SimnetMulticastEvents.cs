@@ -195,76 +195,84 @@ namespace Welmelio.SimNet {
         private static void FrameReceivedCallback(ref NMEA_MSG_T frame) {
             // The null check skips marshalling when there are no subscribers, for example if a
             // native call arrives after the last handler was removed.
-            if (_FrameReceived != null)
+            var handler = _FrameReceived;
+            if (handler != null)
             {
                 // Marshalling happens once per native call, and every subscriber then receives the
                 // same converted message.
                 var t = SimNetDllImport.MarshalNMEA_MSG_T(frame);
 
-                FireNmeaEvent(_FrameReceived, t);
+                FireNmeaEvent(handler, t);
             }
         }
 
         private static void FrameSentCallback(ref NMEA_MSG_T frame) {
-            if (_FrameSent != null)
+            var handler = _FrameSent;
+            if (handler != null)
             {
                 var t = SimNetDllImport.MarshalNMEA_MSG_T(frame);
 
-                FireNmeaEvent(_FrameSent, t);
+                FireNmeaEvent(handler, t);
             }
         }
 
         private static void FastPacketReceivedCallback(ref NMEA_MSG_T fastPacket) {
-            if (_FastPacketReceived != null)
+            var handler = _FastPacketReceived;
+            if (handler != null)
             {
                 var t = SimNetDllImport.MarshalNMEA_MSG_T(fastPacket);
 
-                FireNmeaEvent(_FastPacketReceived, t);
+                FireNmeaEvent(handler, t);
             }
         }
 
         private static void FastPacketSentCallback(ref NMEA_MSG_T fastPacket) {
-            if (_FastPacketSent != null)
+            var handler = _FastPacketSent;
+            if (handler != null)
             {
                 var t = SimNetDllImport.MarshalNMEA_MSG_T(fastPacket);
 
-                FireNmeaEvent(_FastPacketSent, t);
+                FireNmeaEvent(handler, t);
             }
         }
 
         private static void MultiplePacketReceivedCallback(ref NMEA_MSG_T multiPacket) {
-            if (_MultiplePacketReceived != null)
+            var handler = _MultiplePacketReceived;
+            if (handler != null)
             {
                 var t = SimNetDllImport.MarshalNMEA_MSG_T(multiPacket);
 
-                FireNmeaEvent(_MultiplePacketReceived, t);
+                FireNmeaEvent(handler, t);
             }
         }
 
         private static void MultiplePacketSentCallback(ref NMEA_MSG_T multiPacket) {
-            if (_MultiplePacketSent != null)
+            var handler = _MultiplePacketSent;
+            if (handler != null)
             {
                 var t = SimNetDllImport.MarshalNMEA_MSG_T(multiPacket);
 
-                FireNmeaEvent(_MultiplePacketSent, t);
+                FireNmeaEvent(handler, t);
             }
         }
 
         private static void SinglePacketReceivedCallback(ref NMEA_MSG_T singlePacket) {
-            if (_SinglePacketReceived != null)
+            var handler = _SinglePacketReceived;
+            if (handler != null)
             {
                 var t = SimNetDllImport.MarshalNMEA_MSG_T(singlePacket);
 
-                FireNmeaEvent(_SinglePacketReceived, t);
+                FireNmeaEvent(handler, t);
             }
         }
 
         private static void SinglePacketSentCallback(ref NMEA_MSG_T singlePacket) {
-            if (_SinglePacketSent != null)
+            var handler = _SinglePacketSent;
+            if (handler != null)
             {
                 var t = SimNetDllImport.MarshalNMEA_MSG_T(singlePacket);
 
-                FireNmeaEvent(_SinglePacketSent, t);
+                FireNmeaEvent(handler, t);
             }
         }
 
@@ -273,8 +281,9 @@ namespace Welmelio.SimNet {
         /// no marshalling step.
         /// </summary>
         private static void AddressChangedHandler(byte nmea2KAddress) {
-            if (_AddressChanged != null)
-                _AddressChanged(nmea2KAddress);
+            var handler = _AddressChanged;
+            if (handler != null)
+                handler(nmea2KAddress);
         }
 
         /// <summary>
