@@ -400,11 +400,11 @@ namespace Welmelio.SimNet
                 const int SourceTypesCount = 19;
                 int percentDone = (((byte)dataType) * 100) / SourceTypesCount;
                 // Progress only ever rises within one run; a lower or equal value is not reported
-                // again.
-                if (_autoSelectPercentDone < percentDone)
+                // again, and a value that a new run's reset overtook is left to the next tick.
+                int reportedPercentDone = _autoSelectPercentDone;
+                if (reportedPercentDone < percentDone && Interlocked.CompareExchange(ref _autoSelectPercentDone, percentDone, reportedPercentDone) == reportedPercentDone)
                 {
-                    _autoSelectPercentDone = percentDone;
-                    FireProgressEvent(_autoSelectPercentDone);
+                    FireProgressEvent(percentDone);
                 }
             }
 
@@ -427,7 +427,8 @@ namespace Welmelio.SimNet
             {
                 if (disposing)
                 {
-                    SimNetDllImport.SetAddressChangedCallback(null);
+                    SimNetDllImport.SetEventFromNetCallback(null);
+                    _eventCheckTimer.Dispose();
                     if (_deviceManager != null)
                     {
                         _deviceManager.DeviceTimeout -= _deviceChanged;

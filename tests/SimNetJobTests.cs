@@ -55,6 +55,11 @@ namespace Welmelio.SimNet.Tests
             Claim(own, "00-00-00-00-00-00-00-01");
             Assert.Equal(1, changes);
             Assert.NotEqual(own, _dataSource.Nmea2000Address);
+
+            // A disposed source selection leaves the data source's address changes in place.
+            _selection.Dispose();
+            Claim(_dataSource.Nmea2000Address, "00-00-00-00-00-00-00-01");
+            Assert.Equal(2, changes);
         }
 
         [Fact]
@@ -163,6 +168,11 @@ namespace Welmelio.SimNet.Tests
 
             Assert.Equal(1, globalResets);
             Assert.Equal(1, started);
+
+            // A disposed source selection hears no more network events.
+            _selection.Dispose();
+            SimBus.SimBusEvent((ushort)SimNetDllImport.EventFromNetId.GlobalReset);
+            Assert.Equal(1, globalResets);
         }
 
         private static string Describe(Nmea2000PgnEventArgs e)
