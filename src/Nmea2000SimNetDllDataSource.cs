@@ -1,7 +1,6 @@
 using System;
 using Welmelio.Nmea2000;
 using Welmelio.Pgn;
-using Welmelio.SimNet;
 using Welmelio.Helpers;
 
 namespace Welmelio.SimNet
@@ -244,22 +243,22 @@ namespace Welmelio.SimNet
                 {
                     // Removal only works with the same delegate instances that were added, which
                     // is why the constructor keeps them in fields.
-                    SimnetMulticastEvents.SinglePacketSent -= _simenetSinglePacketSent;
-                    SimnetMulticastEvents.SinglePacketReceived -= _simenetSinglePacketReceived;
-                    SimnetMulticastEvents.MultiplePacketSent -= _simenetMultiplePacketSent;
-                    SimnetMulticastEvents.MultiplePacketReceived -= _simenetMultiplePacketReceived;
-                    SimnetMulticastEvents.FastPacketSent -= _simenetFastPacketSent;
-                    SimnetMulticastEvents.FastPacketReceived -= _simenetFastPacketReceived;
+                    SimnetMulticastEvents.SinglePacketSent -= _simnetSinglePacketSent;
+                    SimnetMulticastEvents.SinglePacketReceived -= _simnetSinglePacketReceived;
+                    SimnetMulticastEvents.MultiplePacketSent -= _simnetMultiplePacketSent;
+                    SimnetMulticastEvents.MultiplePacketReceived -= _simnetMultiplePacketReceived;
+                    SimnetMulticastEvents.FastPacketSent -= _simnetFastPacketSent;
+                    SimnetMulticastEvents.FastPacketReceived -= _simnetFastPacketReceived;
                     SimnetMulticastEvents.AddressChanged -= _simnetAddressChanged;
 
                     // The fields are cleared only after the unsubscriptions above, because they
                     // are the handles needed for removal.
-                    _simenetSinglePacketSent = null;
-                    _simenetSinglePacketReceived = null;
-                    _simenetFastPacketSent = null;
-                    _simenetFastPacketReceived = null;
-                    _simenetMultiplePacketSent = null;
-                    _simenetMultiplePacketReceived = null;
+                    _simnetSinglePacketSent = null;
+                    _simnetSinglePacketReceived = null;
+                    _simnetFastPacketSent = null;
+                    _simnetFastPacketReceived = null;
+                    _simnetMultiplePacketSent = null;
+                    _simnetMultiplePacketReceived = null;
                     _simnetAddressChanged = null;
                 }
             }
@@ -287,21 +286,21 @@ namespace Welmelio.SimNet
             
             // These handlers are stored in fields rather than added directly, so Dispose can
             // remove the same delegate instances.
-            _simenetSinglePacketSent += SimnetMulticastEvents_SinglePacketSent;
-            _simenetSinglePacketReceived += SimnetMulticastEvents_SinglePacketReceived;
-            _simenetMultiplePacketSent += SimnetMulticastEvents_MultiplePacketSent;
-            _simenetMultiplePacketReceived += SimnetMulticastEvents_MultiplePacketReceived;
-            _simenetFastPacketSent += SimnetMulticastEvents_FastPacketSent;
-            _simenetFastPacketReceived += SimnetMulticastEvents_FastPacketReceived;
+            _simnetSinglePacketSent += SimnetMulticastEvents_SinglePacketSent;
+            _simnetSinglePacketReceived += SimnetMulticastEvents_SinglePacketReceived;
+            _simnetMultiplePacketSent += SimnetMulticastEvents_MultiplePacketSent;
+            _simnetMultiplePacketReceived += SimnetMulticastEvents_MultiplePacketReceived;
+            _simnetFastPacketSent += SimnetMulticastEvents_FastPacketSent;
+            _simnetFastPacketReceived += SimnetMulticastEvents_FastPacketReceived;
             _simnetAddressChanged += SimnetMulticastEvents_AddressChanged;
 
             // These static subscriptions keep this instance reachable until Dispose removes them.
-            SimnetMulticastEvents.SinglePacketSent += _simenetSinglePacketSent;
-            SimnetMulticastEvents.SinglePacketReceived += _simenetSinglePacketReceived;
-            SimnetMulticastEvents.MultiplePacketSent += _simenetMultiplePacketSent;
-            SimnetMulticastEvents.MultiplePacketReceived += _simenetMultiplePacketReceived;
-            SimnetMulticastEvents.FastPacketSent += _simenetFastPacketSent;
-            SimnetMulticastEvents.FastPacketReceived += _simenetFastPacketReceived;
+            SimnetMulticastEvents.SinglePacketSent += _simnetSinglePacketSent;
+            SimnetMulticastEvents.SinglePacketReceived += _simnetSinglePacketReceived;
+            SimnetMulticastEvents.MultiplePacketSent += _simnetMultiplePacketSent;
+            SimnetMulticastEvents.MultiplePacketReceived += _simnetMultiplePacketReceived;
+            SimnetMulticastEvents.FastPacketSent += _simnetFastPacketSent;
+            SimnetMulticastEvents.FastPacketReceived += _simnetFastPacketReceived;
             SimnetMulticastEvents.AddressChanged += _simnetAddressChanged;
         }
 
@@ -322,12 +321,12 @@ namespace Welmelio.SimNet
         #endregion
 
         #region Simnet Events
-        private EventHandler<NmeaMessageEventArgs> _simenetSinglePacketSent;
-        private EventHandler<NmeaMessageEventArgs> _simenetSinglePacketReceived;
-        private EventHandler<NmeaMessageEventArgs> _simenetFastPacketSent;
-        private EventHandler<NmeaMessageEventArgs> _simenetFastPacketReceived;
-        private EventHandler<NmeaMessageEventArgs> _simenetMultiplePacketSent;
-        private EventHandler<NmeaMessageEventArgs> _simenetMultiplePacketReceived;
+        private EventHandler<NmeaMessageEventArgs> _simnetSinglePacketSent;
+        private EventHandler<NmeaMessageEventArgs> _simnetSinglePacketReceived;
+        private EventHandler<NmeaMessageEventArgs> _simnetFastPacketSent;
+        private EventHandler<NmeaMessageEventArgs> _simnetFastPacketReceived;
+        private EventHandler<NmeaMessageEventArgs> _simnetMultiplePacketSent;
+        private EventHandler<NmeaMessageEventArgs> _simnetMultiplePacketReceived;
         private AddressChangedCallback _simnetAddressChanged;
         #endregion
 
@@ -387,10 +386,9 @@ namespace Welmelio.SimNet
 
                 foreach (EventHandler nextDelegate in invocationList)
                 {
-                    var oneDel = nextDelegate;
                     // Handlers are dispatched one at a time through ThreadHelper.FireAndWait and
                     // receive EventArgs.Empty.
-                    ThreadHelper.FireAndWait(oneDel, this, EventArgs.Empty);
+                    ThreadHelper.FireAndWait(nextDelegate, this, EventArgs.Empty);
                 }
             }
         }

@@ -1,6 +1,5 @@
 using Welmelio.Nmea2000;
 using Welmelio.Pgn;
-using Welmelio.SimNet;
 
 namespace Welmelio.SimNet
 {
