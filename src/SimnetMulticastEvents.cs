@@ -200,9 +200,7 @@ namespace Welmelio.SimNet {
             {
                 // Marshalling happens once per native call, and every subscriber then receives the
                 // same converted message.
-                var t = SimNetDllImport.MarshalNMEA_MSG_T(frame);
-
-                FireNmeaEvent(handler, t);
+                FireNmeaEvent(handler, SimNetDllImport.MarshalNMEA_MSG_T(frame));
             }
         }
 
@@ -210,9 +208,7 @@ namespace Welmelio.SimNet {
             var handler = _FrameSent;
             if (handler != null)
             {
-                var t = SimNetDllImport.MarshalNMEA_MSG_T(frame);
-
-                FireNmeaEvent(handler, t);
+                FireNmeaEvent(handler, SimNetDllImport.MarshalNMEA_MSG_T(frame));
             }
         }
 
@@ -220,9 +216,7 @@ namespace Welmelio.SimNet {
             var handler = _FastPacketReceived;
             if (handler != null)
             {
-                var t = SimNetDllImport.MarshalNMEA_MSG_T(fastPacket);
-
-                FireNmeaEvent(handler, t);
+                FireNmeaEvent(handler, SimNetDllImport.MarshalNMEA_MSG_T(fastPacket));
             }
         }
 
@@ -230,9 +224,7 @@ namespace Welmelio.SimNet {
             var handler = _FastPacketSent;
             if (handler != null)
             {
-                var t = SimNetDllImport.MarshalNMEA_MSG_T(fastPacket);
-
-                FireNmeaEvent(handler, t);
+                FireNmeaEvent(handler, SimNetDllImport.MarshalNMEA_MSG_T(fastPacket));
             }
         }
 
@@ -240,9 +232,7 @@ namespace Welmelio.SimNet {
             var handler = _MultiplePacketReceived;
             if (handler != null)
             {
-                var t = SimNetDllImport.MarshalNMEA_MSG_T(multiPacket);
-
-                FireNmeaEvent(handler, t);
+                FireNmeaEvent(handler, SimNetDllImport.MarshalNMEA_MSG_T(multiPacket));
             }
         }
 
@@ -250,9 +240,7 @@ namespace Welmelio.SimNet {
             var handler = _MultiplePacketSent;
             if (handler != null)
             {
-                var t = SimNetDllImport.MarshalNMEA_MSG_T(multiPacket);
-
-                FireNmeaEvent(handler, t);
+                FireNmeaEvent(handler, SimNetDllImport.MarshalNMEA_MSG_T(multiPacket));
             }
         }
 
@@ -260,9 +248,7 @@ namespace Welmelio.SimNet {
             var handler = _SinglePacketReceived;
             if (handler != null)
             {
-                var t = SimNetDllImport.MarshalNMEA_MSG_T(singlePacket);
-
-                FireNmeaEvent(handler, t);
+                FireNmeaEvent(handler, SimNetDllImport.MarshalNMEA_MSG_T(singlePacket));
             }
         }
 
@@ -270,9 +256,7 @@ namespace Welmelio.SimNet {
             var handler = _SinglePacketSent;
             if (handler != null)
             {
-                var t = SimNetDllImport.MarshalNMEA_MSG_T(singlePacket);
-
-                FireNmeaEvent(handler, t);
+                FireNmeaEvent(handler, SimNetDllImport.MarshalNMEA_MSG_T(singlePacket));
             }
         }
 
@@ -299,8 +283,8 @@ namespace Welmelio.SimNet {
 
             var e = new NmeaMessageEventArgs(data);
 
-            foreach (EventHandler<NmeaMessageEventArgs> stuff in delegates)
-                stuff(null, e);
+            foreach (EventHandler<NmeaMessageEventArgs> receiver in delegates)
+                receiver(null, e);
         }
 
         private static EventHandler<NmeaMessageEventArgs> _FrameSent;
