@@ -164,12 +164,12 @@ namespace Welmelio.SimNet
             {
                 throw new ArgumentOutOfRangeException("dataSourceType");
             }
-            // Seeded with address 254 so that, if the native call leaves it unchanged, the check
+            // Seeded with NULLADDR so that, if the native call leaves it unchanged, the check
             // below reads it as "no selection".
-            SimNetDllImport.DeviceData selectedDevice = new SimNetDllImport.DeviceData(254, 0);
+            SimNetDllImport.DeviceData selectedDevice = new SimNetDllImport.DeviceData(SimNetDllImport.NULLADDR, 0);
             SimNetDllImport.GetSelDevInfo(out selectedDevice, _dataSourceToSimnetDataSource[dataSourceType]);
-            // Only addresses below 254 count as a real selection.
-            if (selectedDevice.ubNetworkAddr < 254)
+            // Only addresses below NULLADDR count as a real selection.
+            if (selectedDevice.ubNetworkAddr < SimNetDllImport.NULLADDR)
             {
                 Dictionary<string, INmea2000Device> deviceLookup = GetCurrentDeviceToIdLookup();
                 // Formats the device id bytes as hyphen-separated hex, e.g. {0x01, 0xAB} becomes
@@ -193,9 +193,9 @@ namespace Welmelio.SimNet
             {
                 throw new ArgumentOutOfRangeException("dataSourceType");
             }
-            SimNetDllImport.DeviceData selectedDevice = new SimNetDllImport.DeviceData(254, 0);
+            SimNetDllImport.DeviceData selectedDevice = new SimNetDllImport.DeviceData(SimNetDllImport.NULLADDR, 0);
             SimNetDllImport.GetSelDevInfo(out selectedDevice, _dataSourceToSimnetDataSource[dataSourceType]);
-            if (selectedDevice.ubNetworkAddr < 254)
+            if (selectedDevice.ubNetworkAddr < SimNetDllImport.NULLADDR)
             {
                 // The tag arrives as a fixed-length native buffer padded with NUL characters; they
                 // are removed before trimming spaces.
@@ -211,8 +211,8 @@ namespace Welmelio.SimNet
         {
             get
             {
-                ushort action = (ushort)SimNetDllImport.uwGetDevSelMode();
-                if (action == (ushort) SimNetDllImport.DevSelMode.MonitorModeEnd)
+                ushort devSelMode = SimNetDllImport.uwGetDevSelMode();
+                if (devSelMode == (ushort) SimNetDllImport.DevSelMode.MonitorModeEnd)
                 {
                     return true;
                 }
@@ -389,16 +389,13 @@ namespace Welmelio.SimNet
         /// </summary>
         private void _eventCheckTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            int devSelModeInt = (int)SimNetDllImport.uwGetDevSelMode();
-            SimNetDllImport.DevSelMode devSelMode = (SimNetDllImport.DevSelMode)devSelModeInt;
+            SimNetDllImport.DevSelMode devSelMode = (SimNetDllImport.DevSelMode)SimNetDllImport.uwGetDevSelMode();
 
-            if (devSelModeInt == (int)SimNetDllImport.DevSelMode.MonitorModeActiveProgressUpdate)
+            if (devSelMode == SimNetDllImport.DevSelMode.MonitorModeActiveProgressUpdate)
             {
-                SimNetDllImport.DataType dataType = (SimNetDllImport.DataType)SimNetDllImport.ubGetActiveDataType();
-                // Progress is the active data type index out of 19, e.g. index 10 gives 10 * 100 /
-                // 19 = 52 percent with integer division.
-                const int SourceTypesCount = 19;
-                int percentDone = (((byte)dataType) * 100) / SourceTypesCount;
+                // Progress is the active data type index out of the 19 sensor types, e.g. index 10
+                // gives 10 * 100 / 19 = 52 percent with integer division.
+                int percentDone = (SimNetDllImport.ubGetActiveDataType() * 100) / SimNetDllImport.NUM_OF_SENSOR_DATA_TYPES;
                 // Progress only ever rises within one run; a lower or equal value is not reported
                 // again, and a value that a new run's reset overtook is left to the next tick.
                 int reportedPercentDone = _autoSelectPercentDone;
@@ -410,7 +407,7 @@ namespace Welmelio.SimNet
 
             // The timer stops before completion is fired, so completion is raised once for each
             // run.
-            if (devSelMode == SimNetDllImport.DevSelMode.ModeAutoEnd || devSelModeInt == (int)SimNetDllImport.DevSelMode.MonitorModeEnd)
+            if (devSelMode == SimNetDllImport.DevSelMode.ModeAutoEnd || devSelMode == SimNetDllImport.DevSelMode.MonitorModeEnd)
             {
                 _eventCheckTimer.Stop();
                 FireEvent(_sourceSelectionCompleted);

@@ -495,13 +495,6 @@ namespace Welmelio.SimNet
             ResetAndReinitialiseLocalSelections = DataSourceselectionReset.Local
         }
 
-        /// <summary>
-        /// The data type that ubGetActiveDataType reports.
-        /// </summary>
-        public enum DataType : byte
-        {
-        }
-
 #pragma warning restore 169
 
         // ReSharper restore UnusedPrivateField
