@@ -854,7 +854,7 @@ namespace Welmelio.SimNet
             };
             // The device name is eight raw bytes in the order shown on the DeviceName fields; the
             // NAME_ constants are not used to build it here.
-            DeviceName s = new DeviceName
+            DeviceName deviceName = new DeviceName
             {
                 byte0 = 0x00,
                 byte1 = 0x00,
@@ -868,7 +868,7 @@ namespace Welmelio.SimNet
 
             // Passing both structs by reference lets the native stack read the identity and
             // product data in place; both locals live until the call returns.
-            InitTasks(ref s, ref pProdInfo);
+            InitTasks(ref deviceName, ref pProdInfo);
         }
 
         /// <summary>
@@ -877,14 +877,14 @@ namespace Welmelio.SimNet
         /// </summary>
         public static byte[] MarshalUnmanagedArray(IntPtr data, int length)
         {
-            var unmanagedIdArray = new byte[length];
+            var managedArray = new byte[length];
             for(var i = 0; i < length; ++i)
             {
                 // Marshal.ReadByte reads at data plus i, so a null or short buffer faults here
                 // instead of returning partial data.
-                unmanagedIdArray[i] = Marshal.ReadByte(data, i);
+                managedArray[i] = Marshal.ReadByte(data, i);
             }
-            return unmanagedIdArray;
+            return managedArray;
         }
 
         /// <summary>
